@@ -92,7 +92,7 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
-        public IEnumerable<T> GetComponentsInChildren<T>() =>
+        internal IEnumerable<T> GetComponentsInChildren<T>() =>
             components.OfType<T>().Concat(transform.children.ToList().SelectMany(c => c.gameObject.GetComponentsInChildren<T>()));
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
