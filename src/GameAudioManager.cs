@@ -207,10 +207,9 @@ public class GameAudioManager : MonoBehaviour
             return;
         }
 
-        // The per-clip volume is multiplied by the master effects volume, and the source volume is
-        // also set to that master value, so the master level is applied twice: 0.8 clip at 0.5
-        // master plays at 0.2 of full.
-        sfxSource.PlayOneShot(clip, volume * masterSfxVolume);
+        // The master effects volume is already the source volume, which scales every one-shot, so
+        // it applies once: a 0.8 clip at 0.5 master plays at 0.4 of full.
+        sfxSource.PlayOneShot(clip, volume);
     }
 
     public void PlayRandomSfx(AudioClip[] clips, float volume = 1f)
