@@ -60,10 +60,6 @@ namespace UnityEngine
         public static float GetAxisRaw(string axisName)
         {
             bool horizontal = axisName == "Horizontal";
-
-            if (!horizontal && axisName != "Vertical")
-                throw new ArgumentException("Input Axis " + axisName + " is not setup.");
-
             bool positive = horizontal ? GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) : GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow);
             bool negative = horizontal ? GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) : GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow);
             return (positive ? 1f : 0f) - (negative ? 1f : 0f);
