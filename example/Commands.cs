@@ -34,29 +34,23 @@ public static class Commands
         }
         else if (command == "click" && words.Length == 2)
         {
-            Button button = Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.enabled && b.interactable && b.name.StartsWith(words[1]));
+            Button button = Active<Button>(words[1]);
 
-            if (button == null)
+            if (button != null)
             {
-                Console.WriteLine("No active button " + words[1] + ".");
-                return;
+                button.onClick.Invoke();
+                Frames(0f);
             }
-
-            button.onClick.Invoke();
-            Frames(0f);
         }
         else if (command == "slide" && words.Length == 3 && Number(words[2], out float value))
         {
-            Slider slider = Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.enabled && s.interactable && s.name.StartsWith(words[1]));
+            Slider slider = Active<Slider>(words[1]);
 
-            if (slider == null)
+            if (slider != null)
             {
-                Console.WriteLine("No active slider " + words[1] + ".");
-                return;
+                slider.value = value;
+                Frames(0f);
             }
-
-            slider.value = value;
-            Frames(0f);
         }
         else if (command == "goto" && words.Length == 2)
         {
@@ -131,6 +125,18 @@ public static class Commands
             if (filter != null && filter.mesh != null)
                 Console.WriteLine("mesh " + t.name + ": " + filter.mesh.vertexCount + " vertices");
         }
+    }
+
+    // The control that the mouse can reach: active, enabled and interactable, its name starting
+    // with the given one; says so when there is none.
+    private static T Active<T>(string name) where T : Selectable
+    {
+        T control = Object.FindObjectsOfType<T>().FirstOrDefault(c => c.enabled && c.interactable && c.name.StartsWith(name));
+
+        if (control == null)
+            Console.WriteLine("No active " + typeof(T).Name.ToLowerInvariant() + " " + name + ".");
+
+        return control;
     }
 
     private static bool Number(string word, out float value) =>
