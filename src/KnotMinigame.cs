@@ -306,14 +306,20 @@ public class KnotMinigame : MonoBehaviour
         if (diff <= hitWindowPerfect)
         {
             HitCircle("Perfect", perfectScore, perfectColor);
+            if (GameAudioManager.Instance != null)
+                GameAudioManager.Instance.PlayPerfect();
         }
         else if (diff <= hitWindowGood)
         {
             HitCircle("Good", goodScore, goodColor);
+            if (GameAudioManager.Instance != null)
+                GameAudioManager.Instance.PlayGood();
         }
         else if (diff <= hitWindowBad)
         {
             HitCircle("Bad", badScore, badColor);
+            if (GameAudioManager.Instance != null)
+                GameAudioManager.Instance.PlayBad();
         }
         else
         {
@@ -321,6 +327,8 @@ public class KnotMinigame : MonoBehaviour
             // An early click still uses up the circle. Only missing or clicking too early adds
             // mistakes; a Bad hit does not.
             mistakes += missPenalty;
+            if (GameAudioManager.Instance != null)
+                GameAudioManager.Instance.PlayMiss();
         }
 
         if (mistakes >= maxMistakes)
@@ -370,6 +378,9 @@ public class KnotMinigame : MonoBehaviour
     {
         currentCircleActive = false;
         mistakes += missPenalty;
+
+        if (GameAudioManager.Instance != null)
+            GameAudioManager.Instance.PlayMiss();
 
         if (resultText != null)
         {
@@ -448,6 +459,9 @@ public class KnotMinigame : MonoBehaviour
     {
         isPlaying = false;
 
+        if (GameAudioManager.Instance != null)
+            GameAudioManager.Instance.PlayKnotComplete();
+
         if (resultText != null)
         {
             resultText.text = "Узел завязан!";
@@ -481,6 +495,9 @@ public class KnotMinigame : MonoBehaviour
         }
 
         isPlaying = false;
+
+        if (GameAudioManager.Instance != null)
+            GameAudioManager.Instance.PlayKnotFail();
 
         if (resultText != null)
         {

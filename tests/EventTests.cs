@@ -70,6 +70,9 @@ public class EventTests : GameTest
         Assert.Equal("Узел завязан!\n+20 монет", events.eventMessageText.text);
         Assert.Equal(30, Find<PlayerProgress>().coins);
         Assert.Contains("Очки: 1800", knot.infoText.text);
+        string sounds = Printed();
+        Assert.Contains("[sound] knotCompleteClip at 0.80", sounds);
+        Assert.DoesNotContain("knotFailClip", sounds);
         Assert.Contains(events.knotPoints, k => k.completedVisual.activeInHierarchy);
 
         Run("wait 2");
@@ -83,14 +86,17 @@ public class EventTests : GameTest
     {
         KnotMinigame knot = StartKnot(FirstEvent(KnotSeed, EventType.KnotDamage));
 
-        foreach ((string wait, string result) in new[] { ("1.3", "Perfect"), ("1.45", "Good"), ("1.31", "Bad"), ("0.73", "Too Early") })
+        foreach ((string wait, string result, string sound) in new[] { ("1.3", "Perfect", "perfectClip at 0.70"), ("1.45", "Good", "goodClip at 0.60"), ("1.31", "Bad", "badClip at 0.60"), ("0.73", "Too Early", "missClip at 0.60") })
         {
+            Printed();
             Run("wait " + wait, "click KnotCircle");
             Assert.Equal(result, knot.resultText.text);
+            Assert.Contains("[sound] " + sound, Printed());
         }
 
         Run("wait 2");
         Assert.Equal("Miss", knot.resultText.text);
+        Assert.Contains("[sound] missClip at 0.60", Printed());
         Assert.Contains("Ошибки: 2/5", knot.infoText.text);
         Assert.Contains("Очки: 500", knot.infoText.text);
         Assert.Equal(2, Object.FindObjectsOfType<UnityEngine.UI.Image>().Count(i => i.name.StartsWith("RopeSegment")));
@@ -102,8 +108,10 @@ public class EventTests : GameTest
         ShipEventManager events = FirstEvent(KnotSeed, EventType.KnotDamage);
         KnotMinigame knot = StartKnot(events);
 
+        Printed();
         Run("wait 9");
         Assert.Equal("Провал: Слишком много ошибок", knot.resultText.text);
+        Assert.Single(Printed().Split('\n'), line => line.StartsWith("[sound] knotFailClip at 0.80"));
         Run("wait 1.5");
         Assert.False(knot.gameObject.activeSelf);
         Assert.Equal(EventType.KnotDamage, events.currentEvent);
