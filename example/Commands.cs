@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -12,6 +13,8 @@ using Object = UnityEngine.Object;
 /// </summary>
 public static class Commands
 {
+    private static Selectable pointed;
+
     public static void Execute(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -38,6 +41,7 @@ public static class Commands
 
             if (button != null)
             {
+                Point(button);
                 button.onClick.Invoke();
                 Frames(0f);
             }
@@ -125,6 +129,20 @@ public static class Commands
             if (filter != null && filter.mesh != null)
                 Console.WriteLine("mesh " + t.name + ": " + filter.mesh.vertexCount + " vertices");
         }
+    }
+
+    // The pointer moves onto the control: its PointerEnter entries run when it comes from elsewhere.
+    private static void Point(Selectable control)
+    {
+        EventTrigger trigger = control.GetComponent<EventTrigger>();
+
+        if (control != pointed && trigger != null)
+        {
+            foreach (EventTrigger.Entry entry in trigger.triggers.Where(e => e.eventID == EventTriggerType.PointerEnter))
+                entry.callback.Invoke(new BaseEventData());
+        }
+
+        pointed = control;
     }
 
     // The control that the mouse can reach: active, enabled and interactable, its name starting

@@ -2,6 +2,7 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -218,6 +219,11 @@ public static class Scenes
         button.onClick.AddListener(onClick);
 
         if (audio != null)
+        {
             button.onClick.AddListener(audio.PlayButtonClick);
+            EventTrigger.Entry hover = new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter };
+            hover.callback.AddListener(data => audio.PlayButtonHover());
+            button.gameObject.AddComponent<EventTrigger>().triggers.Add(hover);
+        }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: events, UI components, TextMesh Pro text and scene loading.
+// Stand-in for the Unity engine: events, UI components, event triggers, TextMesh Pro text and scene
+// loading.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,6 +91,30 @@ namespace UnityEngine.UI
                 current = clamped;
                 onValueChanged.Invoke(clamped);
             }
+        }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData
+    {
+    }
+
+    public enum EventTriggerType
+    {
+        PointerEnter
+    }
+
+    // Holds entries that the pointer runs; the start's click moves the pointer.
+    public class EventTrigger : MonoBehaviour
+    {
+        public List<Entry> triggers = new List<Entry>();
+
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerEnter;
+            public UnityEvent<BaseEventData> callback = new UnityEvent<BaseEventData>();
         }
     }
 }

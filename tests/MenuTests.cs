@@ -24,7 +24,8 @@ public class MenuTests : GameTest
             Assert.True(menu.mainMenuPanel.activeSelf);
         }
 
-        Assert.Contains("[sound] buttonClickClip at 0.50", Printed());
+        // Each button's hover sound, as the pointer comes onto it, then its click sound.
+        Assert.Equal(6, Printed().Split("[sound] buttonHoverClip at 0.35\n[sound] buttonClickClip at 0.50\n").Length - 1);
         Run("click Play");
         Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
         Assert.NotNull(Find<LevelJourneyManager>());
