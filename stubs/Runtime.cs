@@ -70,7 +70,7 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         private static string filePath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Program", "PlayerPrefs.txt");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Program", "PlayerPrefs.txt");
         private static Dictionary<string, string> values;
 
         /// <summary>The file that holds the saved values; setting it reads that file.</summary>
