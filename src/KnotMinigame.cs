@@ -200,9 +200,9 @@ public class KnotMinigame : MonoBehaviour
 
     private IEnumerator SpawnCircleSequence()
     {
-        // Each pass shows one circle and waits until approachTime runs out or the circle is
-        // clicked. Both HitCircle and MissCircle advance currentIndex, so the loop always moves
-        // on.
+        // Each pass shows one circle and waits until the late edge of the Bad window passes or
+        // the circle is clicked. Both HitCircle and MissCircle advance currentIndex, so the loop
+        // always moves on.
         while (currentIndex < circlesToClick && isPlaying)
         {
             SpawnCurrentCircle();
@@ -210,7 +210,7 @@ public class KnotMinigame : MonoBehaviour
             circleTimer = 0f;
             currentCircleActive = true;
 
-            while (circleTimer < approachTime && currentCircleActive && isPlaying)
+            while (circleTimer < approachTime + hitWindowBad && currentCircleActive && isPlaying)
             {
                 circleTimer += Time.deltaTime;
 
@@ -227,8 +227,8 @@ public class KnotMinigame : MonoBehaviour
                 yield return null;
             }
 
-            // Still active after the approach ends means no click happened, and the circle counts
-            // as a miss.
+            // Still active after the late edge of the Bad window means no click happened, and the
+            // circle counts as a miss.
             if (currentCircleActive && isPlaying)
             {
                 MissCircle();

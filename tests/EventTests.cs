@@ -86,7 +86,7 @@ public class EventTests : GameTest
     {
         KnotMinigame knot = StartKnot(FirstEvent(KnotSeed, EventType.KnotDamage));
 
-        foreach ((string wait, string result, string sound) in new[] { ("1.3", "Perfect", "perfectClip at 0.70"), ("1.45", "Good", "goodClip at 0.60"), ("1.31", "Bad", "badClip at 0.60"), ("0.73", "Too Early", "missClip at 0.60") })
+        foreach ((string wait, string result, string sound) in new[] { ("1.3", "Perfect", "perfectClip at 0.70"), ("1.45", "Good", "goodClip at 0.60"), ("1.31", "Bad", "badClip at 0.60"), ("0.73", "Too Early", "missClip at 0.60"), ("1.95", "Bad", "badClip at 0.60") })
         {
             Printed();
             Run("wait " + wait, "click KnotCircle");
@@ -94,12 +94,12 @@ public class EventTests : GameTest
             Assert.Contains("[sound] " + sound, Printed());
         }
 
-        Run("wait 2");
+        Run("wait 2.1");
         Assert.Equal("Miss", knot.resultText.text);
         Assert.Contains("[sound] missClip at 0.60", Printed());
         Assert.Contains("Ошибки: 2/5", knot.infoText.text);
-        Assert.Contains("Очки: 500", knot.infoText.text);
-        Assert.Equal(2, Object.FindObjectsOfType<UnityEngine.UI.Image>().Count(i => i.name.StartsWith("RopeSegment")));
+        Assert.Contains("Очки: 550", knot.infoText.text);
+        Assert.Equal(3, Object.FindObjectsOfType<UnityEngine.UI.Image>().Count(i => i.name.StartsWith("RopeSegment")));
     }
 
     [Fact]
@@ -109,7 +109,7 @@ public class EventTests : GameTest
         KnotMinigame knot = StartKnot(events);
 
         Printed();
-        Run("wait 9");
+        Run("wait 11");
         Assert.Equal("Провал: Слишком много ошибок", knot.resultText.text);
         Assert.Single(Printed().Split('\n'), line => line.StartsWith("[sound] knotFailClip at 0.80"));
         Run("wait 1.5");
