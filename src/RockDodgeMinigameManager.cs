@@ -151,8 +151,14 @@ public class RockDodgeMinigameManager : MonoBehaviour
             return;
 
         HandleTimer();
-        HandleSteering();
-        HandleRockSpawning();
+
+        // Completion in HandleTimer ends the round, so no steering or new rock follows it.
+        if (isPlaying)
+        {
+            HandleSteering();
+            HandleRockSpawning();
+        }
+
         UpdateUI();
     }
 

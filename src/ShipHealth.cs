@@ -136,6 +136,6 @@ public class ShipHealth : MonoBehaviour
             healthSlider.value = currentHealth / maxHealth;
 
         if (healthText != null)
-            healthText.text = "Корабль: " + Mathf.RoundToInt(currentHealth) + "%";
+            healthText.text = "Корабль: " + Mathf.RoundToInt(currentHealth / maxHealth * 100f) + "%";
     }
 }
