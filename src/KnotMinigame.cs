@@ -98,6 +98,12 @@ public class KnotMinigame : MonoBehaviour
 
     private void Update()
     {
+        // A destroyed ship stops the knot where it stands: no reward and no return of control.
+        if (shipHealth != null && shipHealth.IsGameOver)
+        {
+            isPlaying = false;
+        }
+
         if (!isPlaying)
         {
             return;

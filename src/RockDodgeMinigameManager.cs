@@ -147,6 +147,11 @@ public class RockDodgeMinigameManager : MonoBehaviour
 
     private void Update()
     {
+        // A destroyed ship stops the round and its rocks where they stand: no reward and no
+        // return of control.
+        if (shipHealth != null && shipHealth.IsGameOver)
+            isPlaying = false;
+
         if (!isPlaying)
             return;
 

@@ -123,6 +123,30 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void ADestroyedShipStopsTheKnotAndTheRocksWithNoRewardAndNoReturnOfControl()
+    {
+        ShipEventManager events = FirstEvent(KnotSeed, EventType.KnotDamage);
+        KnotMinigame knot = StartKnot(events);
+        events.shipHealth.DamageShip(1000f);
+        Run("wait 1.3", "click KnotCircle");
+
+        for (int i = 1; i < 6; i++)
+            Run("wait 1.55", "click KnotCircle");
+
+        Run("wait 2");
+        Assert.Equal("", knot.resultText.text);
+        Assert.False(knot.playerMovementScript.enabled);
+
+        RockDodgeMinigameManager dodge = FirstEvent(RocksSeed, EventType.RocksAhead).rockDodgeMinigame;
+        Run("goto Helm", "press E");
+        dodge.shipHealth.DamageShip(1000f);
+        Run("wait 27");
+        Assert.False(dodge.finishText.gameObject.activeSelf);
+        Assert.False(dodge.playerMovementScript.enabled);
+        Assert.Equal(0, dodge.playerProgress.coins);
+    }
+
+    [Fact]
     public void AtTheHelmRocksComeAndSteeringDodgesThemUntilTheTimerEnds()
     {
         Saved(("HullLevel", 4), ("ProtectionLevel", 5));
