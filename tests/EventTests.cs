@@ -36,6 +36,15 @@ public class EventTests : GameTest
         return point.knotMinigame;
     }
 
+    // Clicks each of the six circles as its ring meets it.
+    private static void ClickEveryCircleOnTime()
+    {
+        Run("wait 1.3", "click KnotCircle");
+
+        for (int i = 1; i < 6; i++)
+            Run("wait 1.55", "click KnotCircle");
+    }
+
     [Fact]
     public void AfterARandomPauseOneEventStartsWithItsAlarmAndMessageAndTheShipDecays()
     {
@@ -59,10 +68,7 @@ public class EventTests : GameTest
         KnotMinigame knot = StartKnot(events);
         Assert.False(knot.playerMovementScript.enabled);
 
-        Run("wait 1.3", "click KnotCircle");
-
-        for (int i = 1; i < 6; i++)
-            Run("wait 1.55", "click KnotCircle");
+        ClickEveryCircleOnTime();
 
         float health = events.shipHealth.currentHealth;
         Run("wait 0.5");
@@ -128,10 +134,7 @@ public class EventTests : GameTest
         ShipEventManager events = FirstEvent(KnotSeed, EventType.KnotDamage);
         KnotMinigame knot = StartKnot(events);
         events.shipHealth.DamageShip(1000f);
-        Run("wait 1.3", "click KnotCircle");
-
-        for (int i = 1; i < 6; i++)
-            Run("wait 1.55", "click KnotCircle");
+        ClickEveryCircleOnTime();
 
         Run("wait 2");
         Assert.Equal("", knot.resultText.text);
