@@ -413,9 +413,8 @@ public class KnotMinigame : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
 
-        // Runs after the next circle may already be spawned? No: the spawn loop waits
-        // delayBetweenCircles (0.25 by default) first, which must stay above this 0.15 delay or
-        // the new circle gets destroyed instead.
+        // The spawn loop waits delayBetweenCircles (0.25 by default) before the next circle, which
+        // must stay above this 0.15 delay or the new circle gets destroyed instead.
         if (currentCircle != null)
         {
             Destroy(currentCircle.gameObject);
