@@ -164,7 +164,7 @@ public class EventTests : GameTest
         Assert.Equal(dodge.helmPlayerStandPoint.position, dodge.player.position);
 
         float x = Object.FindObjectOfType<MovingRockObstacle>().transform.position.x;
-        string warning = Mathf.Abs(x) <= 2.5f ? "СКАЛА ПО КУРСУ!" : x < 0f ? "СКАЛА СЛЕВА!" : "СКАЛА СПРАВА!";
+        string warning = Mathf.Abs(x) <= dodge.hitRadiusX ? "СКАЛА ПО КУРСУ!" : x < 0f ? "СКАЛА СЛЕВА!" : "СКАЛА СПРАВА!";
         Assert.Equal(warning, dodge.dangerWarningUI.warningText.text);
 
         Run("hold D 0.5");
